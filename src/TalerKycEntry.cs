@@ -31,3 +31,12 @@ public record TalerKycEntry(
 	string? AccessToken,
 	IReadOnlyList<string> PaytoKycAuths,
 	IReadOnlyList<TalerKycLimit> Limits);
+
+/// <summary>
+/// A KYC threshold the exchange applies to the account.
+/// </summary>
+/// <param name="OperationType">The kind of operation the limit applies to.</param>
+/// <param name="Timeframe">The period over which the amounts are summed.</param>
+/// <param name="Threshold">The amount above which KYC is required.</param>
+/// <param name="SoftLimit">Whether passing KYC lifts the limit.</param>
+public record TalerKycLimit(string OperationType, TimeSpan Timeframe, string Threshold, bool SoftLimit);

@@ -10,4 +10,9 @@ public sealed class TalerOrderNotFoundException : HttpRequestException
 {
     /// <summary>The order id that was not found at the backend.</summary>
     public string? OrderId { get; }
+
+    public TalerOrderNotFoundException(string orderId) : base($"Order {orderId} was not found at the Taler backend")
+    {
+        OrderId = orderId;
+    }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using BTCPayServer.Client;
 using BTCPayServer.Events;
 using BTCPayServer.Payments;
 using BTCPayServer.Plugins.Taler.Configuration;
@@ -240,4 +239,21 @@ public class TalerStaleBackendOrderCleaner
         }
         return result;
     }
+}
+
+public record TalerStaleOrderCleanupResult(int Deactivated, int Settled, int KeptMonitoring);
+
+public enum TalerStaleOrderFate
+{
+    Deactivate,
+    SettleThenDeactivate,
+    KeepMonitoring,
+}
+
+public enum TalerStaleOrderProbeResult
+{
+    Paid,
+    StillPending,
+    Gone,
+    Unavailable,
 }

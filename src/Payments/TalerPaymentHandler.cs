@@ -35,6 +35,11 @@ public class TalerPaymentData
     public string? MerchantInstanceId { get; init; }
 }
 
+/// <summary>The payment method handler of one Taler asset.</summary>
+public class TalerPaymentMethodHandler(PaymentMethodId paymentMethodId) : IPaymentMethodHandler
+{
+    public PaymentMethodId PaymentMethodId { get; } = paymentMethodId;
+}
 
 public class TalerPaymentLinkExtension(PaymentMethodId paymentMethodId) : IPaymentLinkExtension
 {
