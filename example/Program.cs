@@ -26,6 +26,7 @@ using var provider = services.BuildServiceProvider();
 
 var invoiceRepository = provider.GetRequiredService<InvoiceRepository>();
 var assets = provider.GetRequiredService<TalerPluginConfiguration>().AssetConfigurationItems;
+var linkExtensions = provider.GetServices<IPaymentLinkExtension>().ToList();
 var invoices = new List<InvoiceEntity>();
 foreach (var entry in configuration.GetSection("Invoices").GetChildren())
 {
@@ -36,7 +37,7 @@ foreach (var entry in configuration.GetSection("Invoices").GetChildren())
     invoice.Prompts.Add(prompt);
     invoiceRepository.AddInvoice(invoice);
     invoices.Add(invoice);
-    var link = provider.GetServices<IPaymentLinkExtension>().FirstOrDefault(l => l.PaymentMethodId == paymentMethodId)?.GetPaymentLink(prompt, null);
+    var link = linkExtensions.FirstOrDefault(l => l.PaymentMethodId == paymentMethodId)?.GetPaymentLink(prompt, null);
     Console.WriteLine($"Invoice {invoice.Id}: {link ?? "no pay link"}");
 }
 
