@@ -3,23 +3,11 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace BTCPayServer
 {
+    /// <summary>Nothing in the stand-in listens to events, so publishing one does nothing.</summary>
     public class EventAggregator
     {
-        private readonly List<(Type Type, Action<object> Handler)> _subscribers = new();
-
-        public void Subscribe<T>(Action<T> handler)
-        {
-            lock (_subscribers)
-                _subscribers.Add((typeof(T), e => handler((T)e)));
-        }
-
         public void Publish<T>(T evt) where T : notnull
         {
-            (Type Type, Action<object> Handler)[] subscribers;
-            lock (_subscribers)
-                subscribers = _subscribers.ToArray();
-            foreach (var subscriber in subscribers.Where(s => s.Type.IsInstanceOfType(evt)))
-                subscriber.Handler(evt);
         }
     }
 }
